@@ -17,7 +17,7 @@ foreach (float[] p in args.Select(a => a.Split(',').Select(float.Parse).ToArray(
 new GameObject("plugin").AddComponent<thebigredbutton>();
 for (string line; (line = Console.ReadLine()) != null;)
 {
-    if (!Enum.TryParse(line, out KeyCode key) || !Enum.IsDefined(key))
+    if (!Enum.TryParse(line, out KeyCode key))
     {
         Console.WriteLine("no such key: " + line);
         continue;

@@ -61,7 +61,7 @@ namespace BepInEx.Configuration
                     {
                         entry.Value = (T)(typeof(T).IsEnum ? Enum.Parse(typeof(T), text) : Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture));
                     }
-                    catch (Exception)
+                    catch
                     {
                         // A value that does not parse keeps the default.
                     }

@@ -226,7 +226,6 @@ namespace UnityEngine.Events
 
     public class UnityEvent : UnityEventBase
     {
-        // No caller adds a listener.
         public void Invoke()
         {
         }
