@@ -51,11 +51,9 @@ namespace zeronuke
         {
             // Positions are taken once at the start, so units that move later do not shift later
             // blasts.
-            List<Vector3> l = findspots();
-            foreach (Vector3 m in l)
-            
+            foreach (Vector3 spot in findspots())
             {
-                blastat(m);
+                blastat(spot);
                 // A delay of zero or less fires every blast in the same frame.
                 if (delaybetweenexplosions.Value > 0f)
                 {
@@ -66,103 +64,99 @@ namespace zeronuke
 
         private List<Vector3> findspots()
         {
-            List<Vector3> k = new List<Vector3>();
+            List<Vector3> spots = new List<Vector3>();
 
-            Unit[] l = FindObjectsOfType<Unit>();
-            if (l.Length != 0)
+            Unit[] units = FindObjectsOfType<Unit>();
+            if (units.Length != 0)
             {
                 // The count is capped at the configured maximum: with 100 units and a maximum of
                 // 40, the first 40 returned are used. Null entries are skipped, and a maximum of
                 // zero or less gives no spots.
-                for (int m = Mathf.Min(l.Length, maxexplosions.Value), n = 0; n < m; n++)
+                for (int count = Mathf.Min(units.Length, maxexplosions.Value), i = 0; i < count; i++)
                 {
-                    if (l[n] != null)
+                    if (units[i] != null)
                     {
-                        k.Add(l[n].transform.position);
+                        spots.Add(units[i].transform.position);
                     }
                 }
             }
             else
             {
                 // With no units there are never more than 12 spots, even if the maximum is higher.
-                for (int o = Mathf.Min(12, maxexplosions.Value), p = 0; p < o; p++)
+                for (int count = Mathf.Min(12, maxexplosions.Value), i = 0; i < count; i++)
                 {
-                    k.Add(randomgroundspot(fallbackspreadradius.Value));
+                    spots.Add(randomgroundspot(fallbackspreadradius.Value));
                 }
             }
 
-            return k;
+            return spots;
         }
 
         private Vector3 randomgroundspot(float radius)
         {
             // The ray is cast from height 200 downward for 1000 units against the Map layer. A hit
             // lands 1 unit above the ground, and a miss falls back to y = 1.
-            Vector3 k = new Vector3(UnityEngine.Random.Range(-radius, radius), 200f, UnityEngine.Random.Range(-radius, radius));
-            int l = LayerMask.GetMask(new string[] { "Map" });
-            RaycastHit m;
-            if (Physics.Raycast(k, Vector3.down, out m, 1000f, l))
+            Vector3 start = new Vector3(UnityEngine.Random.Range(-radius, radius), 200f, UnityEngine.Random.Range(-radius, radius));
+            if (Physics.Raycast(start, Vector3.down, out RaycastHit hit, 1000f, LayerMask.GetMask("Map")))
             {
-                return m.point + Vector3.up;
+                return hit.point + Vector3.up;
             }
-            return new Vector3(k.x, 1f, k.z);
+            return new Vector3(start.x, 1f, start.z);
         }
 
         private void blastat(Vector3 spot)
         {
-            GameObject k = findeffect();
-            GameObject l;
-            Explosion m;
-            if (k != null)
+            GameObject prefab = findeffect();
+            GameObject blast;
+            Explosion explosion;
+            if (prefab != null)
             {
-                l = Instantiate(k, spot, Quaternion.identity);
-                l.name = "zeronukeexplosion";
+                blast = Instantiate(prefab, spot, Quaternion.identity);
+                blast.name = "zeronukeexplosion";
                 // The scale is relative to the default radius of 6: radius 6 gives scale 1, radius
                 // 12 gives scale 2.
-                l.transform.localScale = Vector3.one * (explosionradius.Value / 6f);
+                blast.transform.localScale = Vector3.one * (explosionradius.Value / 6f);
 
-                m = l.GetComponentInChildren<Explosion>();
-                if (m == null)
+                explosion = blast.GetComponentInChildren<Explosion>();
+                if (explosion == null)
                 {
-                    m = l.AddComponent<Explosion>();
+                    explosion = blast.AddComponent<Explosion>();
                 }
 
                 // DestroyImmediate removes these components now rather than at the end of the
                 // frame, so they are gone before Explode runs below.
-                ObjectException[] s = m.GetComponents<ObjectException>();
-                foreach (ObjectException u in s)
+                foreach (ObjectException exception in explosion.GetComponents<ObjectException>())
                 {
-                    DestroyImmediate(u);
+                    DestroyImmediate(exception);
                 }
-                ExplosionEffect[] t = m.GetComponents<ExplosionEffect>();
-                foreach (ExplosionEffect v in t)
+                foreach (ExplosionEffect effect in explosion.GetComponents<ExplosionEffect>())
                 {
-                    DestroyImmediate(v);
+                    DestroyImmediate(effect);
                 }
             }
             else
             {
-                l = new GameObject("zeronukeexplosion");
-                l.transform.position = spot;
-                m = l.AddComponent<Explosion>();
+                blast = new GameObject("zeronukeexplosion");
+                blast.transform.position = spot;
+                explosion = blast.AddComponent<Explosion>();
             }
 
             // This pass only pushes units, with zero damage. The damage comes from a second,
             // force-free explosion at the same spot, so units are flung first and hurt later.
-            m.damage = 0f;
-            m.radius = explosionradius.Value;
-            m.force = explosionforce.Value;
-            m.forceDirection = Explosion.ForceDirection.Outwards;
-            m.layerMask = -1;
-            m.ignoreRoot = false;
-            m.ignoreTeamMates = false;
-            m.minMassCap = 1f;
+            explosion.damage = 0f;
+            explosion.radius = explosionradius.Value;
+            explosion.force = explosionforce.Value;
+            explosion.forceDirection = Explosion.ForceDirection.Outwards;
+            explosion.layerMask = -1;
+            explosion.ignoreRoot = false;
+            explosion.ignoreTeamMates = false;
+            explosion.minMassCap = 1f;
 
-            fillemptyevents(m);
+            fillemptyevents(explosion);
 
-            m.Explode();
+            explosion.Explode();
 
-            Destroy(l, 2f);
+            Destroy(blast, 2f);
 
             if (damagedelay.Value > 0f)
             {
@@ -184,22 +178,22 @@ namespace zeronuke
 
         private void dodamageonlyexplosion(Vector3 spot)
         {
-            GameObject l = new GameObject("zeronukedamageonly");
-            l.transform.position = spot;
+            GameObject blast = new GameObject("zeronukedamageonly");
+            blast.transform.position = spot;
 
-            Explosion n = l.AddComponent<Explosion>();
-            n.damage = explosiondamage.Value;
-            n.radius = explosionradius.Value;
-            n.force = 0f;
-            n.forceDirection = Explosion.ForceDirection.Outwards;
-            n.layerMask = -1;
-            n.ignoreRoot = false;
-            n.ignoreTeamMates = false;
+            Explosion explosion = blast.AddComponent<Explosion>();
+            explosion.damage = explosiondamage.Value;
+            explosion.radius = explosionradius.Value;
+            explosion.force = 0f;
+            explosion.forceDirection = Explosion.ForceDirection.Outwards;
+            explosion.layerMask = -1;
+            explosion.ignoreRoot = false;
+            explosion.ignoreTeamMates = false;
 
-            fillemptyevents(n);
+            fillemptyevents(explosion);
 
-            n.Explode();
-            Destroy(l, 0.1f);
+            explosion.Explode();
+            Destroy(blast, 0.1f);
         }
 
         private static GameObject findeffect()
@@ -210,12 +204,11 @@ namespace zeronuke
             }
             // A failed search is not cached, so it runs again on every blast until a match turns
             // up.
-            Explosion[] l = Resources.FindObjectsOfTypeAll<Explosion>();
-            foreach (Explosion m in l)
+            foreach (Explosion explosion in Resources.FindObjectsOfTypeAll<Explosion>())
             {
-                if (m != null && m.gameObject != null && m.gameObject.name == effectname)
+                if (explosion != null && explosion.gameObject != null && explosion.gameObject.name == effectname)
                 {
-                    effectobject = m.gameObject;
+                    effectobject = explosion.gameObject;
                     return effectobject;
                 }
             }
@@ -224,15 +217,14 @@ namespace zeronuke
 
         private void fillemptyevents(Explosion explosion)
         {
-            FieldInfo[] l = typeof(Explosion).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            foreach (FieldInfo m in l)
+            foreach (FieldInfo field in typeof(Explosion).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 // Any UnityEvent-typed field on the Explosion that is still null gets a fresh
                 // empty instance before Explode runs. Fields that already hold an event, such as
                 // those copied from the prefab, are left as they are.
-                if (typeof(UnityEventBase).IsAssignableFrom(m.FieldType) && m.GetValue(explosion) == null)
+                if (typeof(UnityEventBase).IsAssignableFrom(field.FieldType) && field.GetValue(explosion) == null)
                 {
-                    m.SetValue(explosion, Activator.CreateInstance(m.FieldType));
+                    field.SetValue(explosion, Activator.CreateInstance(field.FieldType));
                 }
             }
         }
